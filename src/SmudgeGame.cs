@@ -157,7 +157,7 @@ namespace MonoOno
 
         interface ISprite
         {
-            void Reset(SamplerState game);
+            void Reset(SmudgeGame game);
             void Draw(SmudgeGame game);
             void Update(SmudgeGame game);
         }
@@ -171,7 +171,7 @@ namespace MonoOno
             protected Color spriteColor;
             protected Vector2 spriteOrigin;
 
-            public void Reset(SamplerState game)
+            public void Reset(SmudgeGame game)
             {
             }
 
