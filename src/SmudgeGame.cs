@@ -106,8 +106,7 @@ namespace MonoOno
                 {
                     case GestureType.DoubleTap:
                         gameSprites.Clear();
-                        SoundEffectInstance sndEffInst = dingSound.CreateInstance();
-                        sndEffInst.Play();
+                        dingSound.CreateInstance().Play();
                         break;
 
                     case GestureType.Tap:
@@ -118,9 +117,8 @@ namespace MonoOno
 
                         gameSprites.Add(new GrowingSprite(this, smudgeTexture, gesture.Position, randomColor(), 20, 0));
 
-                        FallingDriftingSprite s = new FallingDriftingSprite(this, smudgeTexture, gesture.Position, randomColor(), 20, 0, 
-                            Vector2.Zero, 0, 0.5f, 0.9f);
-                        gameSprites.Add(s);
+                        gameSprites.Add(new FallingDriftingSprite(this, smudgeTexture, gesture.Position, randomColor(), 20, 0, 
+                            Vector2.Zero, 0, 0.5f, 0.9f));
 
                         GotTouch = true;
                         TouchPosition = gesture.Position;
